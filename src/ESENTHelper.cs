@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 
-using ServiceInterface;
+using static FunctionCore.ServiceInterface;
 
 
 namespace FunctionCore
