@@ -78,6 +78,14 @@ namespace FunctionCore
 
         private static class TraceLog
         {
+            /// <summary>
+            /// An explicit static constructor makes the runtime initialise TraceLog on first use
+            /// only, so nothing touches the log file while LogGui is off.
+            /// </summary>
+            static TraceLog()
+            {
+            }
+
             #region Private Methods
 
             /// <summary>
