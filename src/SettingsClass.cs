@@ -151,8 +151,10 @@ namespace FunctionCore
         {
             get
             {
-                         // 10000 is returned only when Max10000Files is set, otherwise -1. The
-                         // registry value written by the setter is not read here.
+                         // The value the setter wrote to the registry comes first. Without one,
+                         // 10000 is returned only when Max10000Files is set, otherwise -1.
+                         if(int.TryParse(ReadFromRegistry(Properties.Resources.MaxNumberOfFoundUneraserFilesPerDriveSavedInReportRegKey, false), out int maxNumber))
+                             return maxNumber;
                          return Properties.Settings.Default.Max10000Files ? 10000 : -1;
             }
 
@@ -190,6 +192,7 @@ namespace FunctionCore
             set
             {
                 // The value is saved to application settings immediately, not to the registry.
+                _eraseMftRecords = value;
                 Properties.Settings.Default.EraseMFT = value;
                 Properties.Settings.Default.Save();
             }
@@ -225,6 +228,7 @@ namespace FunctionCore
 
             set
             {
+                _eraseClusterTips = value;
                 Properties.Settings.Default.EraseClusterTips = value;
                 Properties.Settings.Default.Save();
             }
@@ -287,6 +291,7 @@ namespace FunctionCore
 
             set
             {
+                _eraseFreeSpace = value;
                 Properties.Settings.Default.EraseFreeSpace = value;
                 Properties.Settings.Default.Save();
             }
@@ -317,9 +322,10 @@ namespace FunctionCore
             set
             {
                 // The cache is updated before writing, so the new language is returned even if the
-                // registry write fails and is only logged.
+                // registry write fails and is only logged. It is written to the LocalMachine key
+                // the getter reads.
                 _language = value;
-                WriteToRegistry(Properties.Resources.LanguageRegKeyname, value);
+                WriteToRegistry(HKLMRegistryPath, Properties.Resources.LanguageRegKeyname, value);
             }
         }
 
