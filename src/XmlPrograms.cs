@@ -250,7 +250,7 @@ namespace FunctionCore
 
             if (!path.Contains("*") && !path.Contains("?"))
             {
-                if (!File.Exists(path))
+                if (File.Exists(path))
                 {
                     toReturn.Add(path);
                 }
