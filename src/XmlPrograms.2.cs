@@ -232,9 +232,9 @@ namespace FunctionCore
                         continue;
                     }
 
-                    // Registration happens once per call, so calling ToTaskList twice registers
-                    // the same task ids again.
-                    BaseTask.AllTasks.Add(myTask.Id, myTask);
+                    // Registration happens once per call; a later call replaces the entries of the
+                    // same task ids with the tasks it builds.
+                    BaseTask.AllTasks[myTask.Id] = myTask;
                     toReturn.Add(myTask);
                 }
             }
