@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using System.IO;
+using FunctionCore;
+using Xunit;
+
+public class FileTests
+{
+    [Fact]
+    public void MatchingTablesAreDeletedFromTheDatabase()
+    {
+        string database = Temp.File(Temp.Folder(), "WebCacheV01.dat", "CookieEntryEx_1\nHistory\nCookieEntryEx_2\nContainers\n");
+        var log = new List<string>();
+        ServiceInterface._LogFunc logFunc = entry => { log.Add(entry); return true; };
+
+        Assert.Equal(0, ESENTHelper.DeleteTablesFromDB(database, "Cookie", logFunc));
+        Assert.Equal(new[] { "History", "Containers" }, File.ReadAllLines(database));
+        Assert.Contains("Delete Table CookieEntryEx_2", log);
+
+        Assert.Equal(0, ESENTHelper.DeleteTablesFromDB(database + ".missing", "Cookie", logFunc));
+        Assert.Contains("File does not exist " + database + ".missing", log);
+    }
+
+    [Fact]
+    public void ProcessesHandBackTheirExitCode()
+    {
+        Assert.Equal(3, AgentFunctions.ExecuteProcess("sh", "-c \"exit 3\"", null, null));
+        Assert.Equal(0, AgentFunctions.ExecuteProcess("sh", "-c \"test \\\"$WinPERoot\\\" = /pe\"", "/pe", null));
+        Assert.Equal(-2, AgentFunctions.ExecuteProcess("no-such-program-here", "", null, null));
+    }
+
+    [Fact]
+    public void TempfileReplacesTheTarget()
+    {
+        string folder = Temp.Folder();
+        string temp = Temp.File(folder, "temp.txt", "new");
+        string target = Temp.File(folder, "target.txt", "old content");
+
+        Assert.True(ServiceInterface.CopyTempfileToTarget(temp, target));
+        Assert.Equal("new", File.ReadAllText(target));
+        Assert.False(ServiceInterface.CopyTempfileToTarget(Path.Combine(folder, "missing.txt"), target));
+    }
+}
