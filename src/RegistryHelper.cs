@@ -1,7 +1,6 @@
 #region Using Directives
 
 using Microsoft.Win32;
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;

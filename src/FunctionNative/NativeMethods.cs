@@ -26,7 +26,6 @@ namespace FunctionNative
         /// Progress hook of every engine operation: param0 points at the operation's record.
         /// Returning 0 stops the operation.
         /// </summary>
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate int EngineCallback(IntPtr param0);
 
         #endregion Public Delegates
