@@ -159,7 +159,7 @@ static void read_drives(void)
             REGION *region = &disk->regions[disk->regionCount];
             snprintf(region->mnemonic, NAME_LEN, "%s", fields[1]);
             snprintf(region->folder, sizeof region->folder, "%s", fields[2]);
-            region->size = n >= 5 ? atoll(fields[4]) : 0;
+            region->size = atoll(fields[4]);
             region->startCluster = disk->regionCount == 0 ? 0
                 : disk->regions[disk->regionCount - 1].startCluster + (disk->regions[disk->regionCount - 1].size + CLUSTER_SIZE - 1) / CLUSTER_SIZE;
             disk->regionCount++;
