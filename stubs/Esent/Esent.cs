@@ -27,6 +27,8 @@ namespace Microsoft.Isam.Esent.Interop
 
     public struct JET_INSTANCE
     {
+        internal bool Initialized;
+
         public static readonly JET_INSTANCE Nil = new JET_INSTANCE();
     }
 
@@ -49,6 +51,8 @@ namespace Microsoft.Isam.Esent.Interop
 
         private static int lastSession;
 
+        private static int systemPageSize;
+
         private static readonly Dictionary<int, Dictionary<string, List<string>>> pendingTables = new Dictionary<int, Dictionary<string, List<string>>>();
 
         public static void JetGetDatabaseFileInfo(string databaseName, out int value, JET_DbInfo infoLevel)
@@ -62,6 +66,7 @@ namespace Microsoft.Isam.Esent.Interop
 
         public static void JetSetSystemParameter(JET_INSTANCE instance, JET_SESID sesid, JET_param paramid, int paramValue, string paramString)
         {
+            systemPageSize = paramValue;
         }
 
         public static void JetCreateInstance(out JET_INSTANCE instance, string name)
@@ -71,10 +76,15 @@ namespace Microsoft.Isam.Esent.Interop
 
         public static void JetInit(ref JET_INSTANCE instance)
         {
+            instance.Initialized = true;
         }
 
         public static void JetBeginSession(JET_INSTANCE instance, out JET_SESID sesid, string username, string password)
         {
+            if (!instance.Initialized)
+            {
+                throw new System.InvalidOperationException("The instance is not initialised");
+            }
             sesid = new JET_SESID { Value = ++lastSession };
         }
 
@@ -83,6 +93,10 @@ namespace Microsoft.Isam.Esent.Interop
             if (!File.Exists(database))
             {
                 throw new FileNotFoundException("Database not found", database);
+            }
+            if (systemPageSize != 0 && systemPageSize != DefaultPageSize)
+            {
+                throw new System.InvalidOperationException("The database page size does not match the engine's");
             }
         }
 
@@ -120,12 +134,16 @@ namespace Microsoft.Isam.Esent.Interop
             pendingTables.Remove(sesid.Value);
         }
 
+        // Ending a session rolls back the transaction it left open, as terminating the instance
+        // does for every session.
         public static void JetEndSession(JET_SESID sesid, EndSessionGrbit grbit)
         {
+            pendingTables.Remove(sesid.Value);
         }
 
         public static void JetTerm(JET_INSTANCE instance)
         {
+            pendingTables.Clear();
         }
     }
 }
