@@ -2,7 +2,8 @@
 
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
+using System.ComponentModel;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 #endregion Using Directives
@@ -27,54 +28,49 @@ namespace FunctionCore
 
         /// <summary>
         /// Returns the names of the processes that hold the file open; an empty list when none
-        /// does.
+        /// does. The Restart Manager session opened for the query is ended in every case; a
+        /// Restart Manager call that fails throws a Win32Exception with its error code.
         /// </summary>
         /// <param name="path">Full path of the file</param>
         public static List<string> WhoIsLocking(string path)
         {
-            var processes = new List<string>();
-            string key = Guid.NewGuid().ToString();
-            int res = RmStartSession(out uint handle, 0, key);
-            if (res != 0)
+            int result = RmStartSession(out uint sessionHandle, 0, Guid.NewGuid().ToString());
+            if (result != 0)
             {
-                throw new Exception("Could not begin restart session. Unable to determine file locker.");
+                throw new Win32Exception(result, "The Restart Manager did not open a session to look for the holders of " + path);
             }
+
             try
             {
-                uint pnProcInfo = 0;
-                uint lpdwRebootReasons = RmRebootReasonNone;
-                string[] resources = new string[] { path };
-                res = RmRegisterResources(handle, (uint)resources.Length, resources, 0, null, 0, null);
-                if (res != 0)
+                result = RmRegisterResources(sessionHandle, 1, new[] { path }, 0, null, 0, null);
+                if (result != 0)
                 {
-                    throw new Exception("Could not register resource.");
+                    throw new Win32Exception(result, "The Restart Manager did not take " + path + " into its session");
                 }
-                // The first call only asks for the number of entries.
-                res = RmGetList(handle, out uint pnProcInfoNeeded, ref pnProcInfo, null, ref lpdwRebootReasons);
-                if (res == ERROR_MORE_DATA)
+
+                // Asked with room for no entry, RmGetList answers ERROR_MORE_DATA and the number of
+                // holders when there are any, and success when there are none.
+                RM_PROCESS_INFO[] affectedApps = new RM_PROCESS_INFO[0];
+                uint affectedCount = 0;
+                uint rebootReasons = RmRebootReasonNone;
+                result = RmGetList(sessionHandle, out uint neededCount, ref affectedCount, affectedApps, ref rebootReasons);
+                if (result == ERROR_MORE_DATA)
                 {
-                    var processInfo = new RM_PROCESS_INFO[pnProcInfoNeeded];
-                    pnProcInfo = pnProcInfoNeeded;
-                    res = RmGetList(handle, out pnProcInfoNeeded, ref pnProcInfo, processInfo, ref lpdwRebootReasons);
-                    if (res != 0)
-                    {
-                        throw new Exception("Could not list processes locking resource.");
-                    }
-                    for (int i = 0; i < pnProcInfo; i++)
-                    {
-                        processes.Add(processInfo[i].strAppName);
-                    }
+                    affectedApps = new RM_PROCESS_INFO[neededCount];
+                    affectedCount = neededCount;
+                    result = RmGetList(sessionHandle, out neededCount, ref affectedCount, affectedApps, ref rebootReasons);
                 }
-                else if (res != 0)
+                if (result != 0)
                 {
-                    throw new Exception("Could not list processes locking resource. Failed to get size of result.");
+                    throw new Win32Exception(result, "The Restart Manager did not list the holders of " + path);
                 }
+
+                return affectedApps.Take((int)affectedCount).Select(app => app.strAppName).ToList();
             }
             finally
             {
-                RmEndSession(handle);
+                RmEndSession(sessionHandle);
             }
-            return processes;
         }
 
         #endregion Public Methods
@@ -111,10 +107,10 @@ namespace FunctionCore
         private static extern int RmStartSession(out uint pSessionHandle, int dwSessionFlags, string strSessionKey);
 
         [DllImport("rstrtmgr.dll")]
-        private static extern int RmEndSession(uint pSessionHandle);
+        private static extern int RmEndSession(uint dwSessionHandle);
 
         [DllImport("rstrtmgr.dll", CharSet = CharSet.Unicode)]
-        private static extern int RmRegisterResources(uint pSessionHandle, uint nFiles, string[] rgsFilenames, uint nApplications, RM_UNIQUE_PROCESS[] rgApplications, uint nServices, string[] rgsServiceNames);
+        private static extern int RmRegisterResources(uint dwSessionHandle, uint nFiles, string[] rgsFileNames, uint nApplications, RM_UNIQUE_PROCESS[] rgApplications, uint nServices, string[] rgsServiceNames);
 
         [DllImport("rstrtmgr.dll")]
         private static extern int RmGetList(uint dwSessionHandle, out uint pnProcInfoNeeded, ref uint pnProcInfo, [In, Out] RM_PROCESS_INFO[] rgAffectedApps, ref uint lpdwRebootReasons);
