@@ -72,8 +72,11 @@ namespace FunctionCore
             finally
             {
                 // Runs on both the success and failure path, after the structure has been copied
-                // into managed memory.
-                Marshal.DestroyStructure(driveProp, typeof(NativeMethods.DRIVE_PROPERTY));
+                // into managed memory. A failed lookup leaves no structure to destroy.
+                if (driveProp != IntPtr.Zero)
+                {
+                    Marshal.DestroyStructure(driveProp, typeof(NativeMethods.DRIVE_PROPERTY));
+                }
             }
         }
 
@@ -94,7 +97,10 @@ namespace FunctionCore
             }
             finally
             {
-                Marshal.DestroyStructure(regnProp, typeof(NativeMethods.REGION_PROPERTY));
+                if (regnProp != IntPtr.Zero)
+                {
+                    Marshal.DestroyStructure(regnProp, typeof(NativeMethods.REGION_PROPERTY));
+                }
             }
         }
 

@@ -46,6 +46,7 @@ public class EngineTests
         Assert.Equal(XmlDiskType.SSD, all[4].DiskType);
         Assert.Equal(256, all[2].StartCluster);
         Assert.Equal(new[] { "C:\\", "/" }, ManagedMethods.GetRegionsOfDisk(0).Select(r => r.ObjectMnemonicName));
+        Assert.Empty(ManagedMethods.GetRegionsOfDisk(5));
         Assert.Equal(2, ServiceInterface.GetMaxActionsPossible());
 
         XmlFileSystemObject d = XmlFileSystemObject.GetRegionByDriveLetter('d');
