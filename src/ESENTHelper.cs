@@ -19,6 +19,8 @@ namespace FunctionCore
         /// </summary>
         public static int DeleteTablesFromDB(string filePath, string toDelete, _LogFunc logFunc)
         {
+            JET_INSTANCE instance = JET_INSTANCE.Nil;
+            JET_SESID sesid = JET_SESID.Nil;
             try
             {
                 if (!File.Exists(filePath))
@@ -64,8 +66,6 @@ namespace FunctionCore
                 Api.JetGetDatabaseFileInfo(filePath, out pageSize, JET_DbInfo.PageSize);
                 Api.JetSetSystemParameter(JET_INSTANCE.Nil, JET_SESID.Nil, JET_param.DatabasePageSize, pageSize, null);
 
-                JET_INSTANCE instance;
-                JET_SESID sesid;
                 JET_DBID dbid;
 
                 Api.JetCreateInstance(out instance, "instance");
@@ -95,11 +95,6 @@ namespace FunctionCore
                     Api.JetCommitTransaction(sesid, CommitTransactionGrbit.LazyFlush);
                 }
                 logFunc("successfully committed Transaction");
-
-                // These cleanup calls run only on the success path; after an exception the session
-                // and instance are left open.
-                Api.JetEndSession(sesid, EndSessionGrbit.None);
-                Api.JetTerm(instance);
                 logFunc("Editing DB ended successfully");
 
                 return 0;
@@ -108,6 +103,19 @@ namespace FunctionCore
             {
                 logFunc(e.Message);
                 return 1;
+            }
+            finally
+            {
+                // The session and the instance are ended after an exception too, which rolls back
+                // an open transaction and lets a later call create its instance again.
+                if (!sesid.IsInvalid)
+                {
+                    Api.JetEndSession(sesid, EndSessionGrbit.None);
+                }
+                if (!instance.IsInvalid)
+                {
+                    Api.JetTerm(instance);
+                }
             }
 
         }

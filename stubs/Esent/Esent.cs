@@ -1,7 +1,8 @@
 // Stand-in for Microsoft.Isam.Esent.Interop (ManagedEsent), the managed API of Windows' ESENT
 // database engine, which no served package has. Only the members ESENTHelper calls. A database
 // file here is a text file with one table name a line: GetTableNames reads it, JetDeleteTable
-// drops a name inside the open transaction and JetCommitTransaction writes the file back.
+// drops a name inside the open transaction and JetCommitTransaction writes the file back. An
+// instance's name stays taken until JetTerm, so a second instance of that name cannot be created.
 
 using System.Collections.Generic;
 using System.IO;
@@ -27,9 +28,13 @@ namespace Microsoft.Isam.Esent.Interop
 
     public struct JET_INSTANCE
     {
+        internal string Name;
+
         internal bool Initialized;
 
         public static readonly JET_INSTANCE Nil = new JET_INSTANCE();
+
+        public bool IsInvalid => Name == null;
     }
 
     public struct JET_SESID
@@ -37,6 +42,8 @@ namespace Microsoft.Isam.Esent.Interop
         internal int Value;
 
         public static readonly JET_SESID Nil = new JET_SESID();
+
+        public bool IsInvalid => Value == 0;
     }
 
     public struct JET_DBID
@@ -52,6 +59,8 @@ namespace Microsoft.Isam.Esent.Interop
         private static int lastSession;
 
         private static int systemPageSize;
+
+        private static readonly HashSet<string> instanceNames = new HashSet<string>();
 
         private static readonly Dictionary<int, Dictionary<string, List<string>>> pendingTables = new Dictionary<int, Dictionary<string, List<string>>>();
 
@@ -71,7 +80,11 @@ namespace Microsoft.Isam.Esent.Interop
 
         public static void JetCreateInstance(out JET_INSTANCE instance, string name)
         {
-            instance = new JET_INSTANCE();
+            if (!instanceNames.Add(name))
+            {
+                throw new System.InvalidOperationException("An instance named " + name + " is still running");
+            }
+            instance = new JET_INSTANCE { Name = name };
         }
 
         public static void JetInit(ref JET_INSTANCE instance)
@@ -143,6 +156,7 @@ namespace Microsoft.Isam.Esent.Interop
 
         public static void JetTerm(JET_INSTANCE instance)
         {
+            instanceNames.Remove(instance.Name);
             pendingTables.Clear();
         }
     }

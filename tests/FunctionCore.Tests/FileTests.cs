@@ -16,6 +16,13 @@ public class FileTests
         Assert.Equal(new[] { "History", "Containers" }, File.ReadAllLines(database));
         Assert.Contains("Delete Table CookieEntryEx_2", log);
 
+        using (new FileStream(database, FileMode.Open, FileAccess.Read, FileShare.None))
+        {
+            Assert.Equal(1, ESENTHelper.DeleteTablesFromDB(database, "History", logFunc));
+        }
+        Assert.Equal(0, ESENTHelper.DeleteTablesFromDB(database, "History", logFunc));
+        Assert.Equal(new[] { "Containers" }, File.ReadAllLines(database));
+
         Assert.Equal(0, ESENTHelper.DeleteTablesFromDB(database + ".missing", "Cookie", logFunc));
         Assert.Contains("File does not exist " + database + ".missing", log);
     }
