@@ -249,6 +249,8 @@ namespace FunctionCore
             // publisher) therefore report version 0 with versionIsSupported false and an empty
             // location.
             installedVersion = 0;
+            // A program without a major version list, as ToTaskList allows, supports no version.
+            majorVersionNumbers = majorVersionNumbers ?? new int[0];
             ServiceInterface.WriteToLog("GetProgramInstallationFolder");
 
             FileVersionInfo windowsVersion = FileVersionInfo.GetVersionInfo(Path.Combine(Environment.SystemDirectory, "ntdll.dll"));
@@ -358,10 +360,11 @@ namespace FunctionCore
             }
 
             var currentCultureInfo = Thread.CurrentThread.CurrentUICulture;
-            // The two-letter UI language name is used as a property name on the object. With a
-            // culture whose code has no matching property (only en, de, fr and ja exist on
-            // XmlInternationalizedObject), reflection throws MissingMethodException.
-            var value = ofObject.GetType().InvokeMember(currentCultureInfo.TwoLetterISOLanguageName, BindingFlags.GetProperty, null, ofObject, new object[] { });
+            // The two-letter UI language name is used as a property name on the object. A culture
+            // whose code has no matching property (only en, de, fr and ja exist on
+            // XmlInternationalizedObject) falls back to en, the language of the neutral resources.
+            string language = ofObject.GetType().GetProperty(currentCultureInfo.TwoLetterISOLanguageName) != null ? currentCultureInfo.TwoLetterISOLanguageName : "en";
+            var value = ofObject.GetType().InvokeMember(language, BindingFlags.GetProperty, null, ofObject, new object[] { });
             // A null here means the XML had no text for this language, and an empty string is
             // returned in that case.
             if (value == null)

@@ -60,6 +60,9 @@ public class CatalogueTests
         Assert.Same(firefoxTasks[2], BaseTask.AllTasks[firefoxTasks[2].Id]);
         var cookies = firefoxTasks[0].PredefinedFileSystemObjects.Select(o => o.ObjectPath.Replace('\\', '/'));
         Assert.Equal(new[] { $"{root}/config/Mozilla/Firefox/Profiles/one.default/cookies.sqlite", $"{root}/elsewhere/two.work/cookies.sqlite" }, cookies);
+
+        Thread.CurrentThread.CurrentUICulture = new CultureInfo("es");
+        Assert.Equal(new[] { "Cookies", "Cache", "History" }, XmlPrograms.ToTaskList(XmlProgramType.Browser).Where(t => t.ProgramName == "Mozilla Firefox").Select(t => t.Name));
     }
 
     [Fact]
