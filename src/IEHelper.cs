@@ -208,8 +208,9 @@ namespace FunctionCore
                 // RunDll32 cpl from IE is not "portable" between OS versions!!!
                 if (win10check.ProductMajorPart != 5)
                 {
-                    // The minor version comes from Environment.OSVersion, but the major from
-                    // ntdll, so the two sources are combined here.
+                    // The major version comes from ntdll. Windows 10 is told by ntdll's minor
+                    // version too, since Environment.OSVersion reports 6.2 there to applications
+                    // without a matching manifest; the older versions by Environment.OSVersion.
                     if ((win10check.ProductMajorPart == 6) && (Environment.OSVersion.Version.Minor == 0)) // Vista
                     {
                         bitFlags |= 256; // 0x100
@@ -218,7 +219,7 @@ namespace FunctionCore
                     {
                         bitFlags |= 65792; // 0x10100
                     }
-                    else if ((win10check.ProductMajorPart == 10) && (Environment.OSVersion.Version.Minor == 0)) // Win 10
+                    else if ((win10check.ProductMajorPart == 10) && (win10check.ProductMinorPart == 0)) // Win 10
                     {
                         bitFlags |= 276824064;
                     }

@@ -1,6 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using FunctionCore;
+using Microsoft.Win32;
 using Xunit;
 
 public class FileTests
@@ -25,6 +29,29 @@ public class FileTests
 
         Assert.Equal(0, ESENTHelper.DeleteTablesFromDB(database + ".missing", "Cookie", logFunc));
         Assert.Contains("File does not exist " + database + ".missing", log);
+    }
+
+    [Fact]
+    public void InternetExplorerCookiesAreClearedThroughInetCpl()
+    {
+        string folder = Temp.Folder();
+        string arguments = Path.Combine(folder, "arguments");
+        string runDll32 = Temp.File(folder, "RunDll32", $"#!/bin/sh\necho \"$@\" > {arguments}\n");
+        Process.Start("chmod", "+x " + runDll32).WaitForExit();
+        string path = Environment.GetEnvironmentVariable("PATH");
+        Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Internet Explorer").SetValue("svcVersion", "11.0.19041.1");
+        try
+        {
+            Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+            IEHelper.CleanUpIECookies();
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(arguments) && new FileInfo(arguments).Length > 0, 5000));
+            Assert.Equal("InetCpl.cpl,ClearMyTracksByProcess 276824066", File.ReadAllText(arguments).Trim());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Internet Explorer");
+        }
     }
 
     [Fact]
