@@ -32,7 +32,8 @@ namespace FunctionCore
         /// Restart Manager call that fails throws a Win32Exception with its error code.
         /// </summary>
         /// <param name="path">Full path of the file</param>
-        public static List<string> WhoIsLocking(string path)
+        /// <param name="processIds">When given, receives the ids of those processes</param>
+        public static List<string> WhoIsLocking(string path, List<int> processIds = null)
         {
             int result = RmStartSession(out uint sessionHandle, 0, Guid.NewGuid().ToString());
             if (result != 0)
@@ -65,6 +66,7 @@ namespace FunctionCore
                     throw new Win32Exception(result, "The Restart Manager did not list the holders of " + path);
                 }
 
+                processIds?.AddRange(affectedApps.Take((int)affectedCount).Select(app => app.Process.dwProcessId));
                 return affectedApps.Take((int)affectedCount).Select(app => app.strAppName).ToList();
             }
             finally

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using FunctionCore.Properties;
 using FunctionCore.StringResources;
@@ -131,11 +132,12 @@ namespace FunctionCore
             // database is still held open.
             if (EndEdgeTask())
             {
+                var holders = new List<int>();
+                FileUtil.WhoIsLocking(filename, holders);
                 foreach (Process myProc in Process.GetProcesses())
                 {
-                    // Every dllhost process on the machine is killed, not only the one holding the
-                    // database file.
-                    if (myProc.ProcessName == "dllhost") { myProc.Kill(); }
+                    // Only a dllhost process that holds the database file is killed.
+                    if (myProc.ProcessName == "dllhost" && holders.Contains(myProc.Id)) { myProc.Kill(); }
                 }
                 DBOpenresult = ESENTHelper.DeleteTablesFromDB(filename, "Cookie", logFunc);
                 // The task is restarted whatever the delete result was, so the browser cache
@@ -157,9 +159,11 @@ namespace FunctionCore
             int DBOpenresult = 1;
             if (EndEdgeTask())
             {
+                var holders = new List<int>();
+                FileUtil.WhoIsLocking(filename, holders);
                 foreach (Process myProc in Process.GetProcesses())
                 {
-                    if (myProc.ProcessName == "dllhost") { myProc.Kill(); }
+                    if (myProc.ProcessName == "dllhost" && holders.Contains(myProc.Id)) { myProc.Kill(); }
                 }
                 DBOpenresult = ESENTHelper.DeleteTablesFromDB(filename, "Blob", logFunc);
 
@@ -176,9 +180,11 @@ namespace FunctionCore
             int DBOpenresult = 1;
             if (EndEdgeTask())
             {
+                var holders = new List<int>();
+                FileUtil.WhoIsLocking(filename, holders);
                 foreach (Process myProc in Process.GetProcesses())
                 {
-                    if (myProc.ProcessName == "dllhost") { myProc.Kill(); }
+                    if (myProc.ProcessName == "dllhost" && holders.Contains(myProc.Id)) { myProc.Kill(); }
                 }
                 DBOpenresult = ESENTHelper.DeleteTablesFromDB(filename, "Cache", logFunc);
                 StartEdgeTask();
