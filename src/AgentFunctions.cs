@@ -255,7 +255,7 @@ namespace FunctionCore
 
             try
             {
-                var process = new System.Diagnostics.Process()
+                using var process = new System.Diagnostics.Process()
                 {
                     StartInfo = startInfo
                 };
@@ -426,7 +426,7 @@ namespace FunctionCore
                 new Random(DateTime.Now.GetHashCode()).NextBytes(b);
                 // WriteThrough makes the timing include the physical write instead of only the
                 // cache copy.
-                var fs = File.Create(tempfile, 1024 * 1024 * 1024, FileOptions.WriteThrough);
+                using var fs = File.Create(tempfile, 1024 * 1024 * 1024, FileOptions.WriteThrough);
                 fs.Write(b, 0, 1024 * 1024 * 1024);
                 fs.Close();
                 st.Stop();
@@ -437,6 +437,11 @@ namespace FunctionCore
             }
             catch
             {
+                // The stream is closed by now, so a partly written file is removed.
+                if (File.Exists(tempfile))
+                {
+                    File.Delete(tempfile);
+                }
                 return -1;
             }
             finally
@@ -489,7 +494,7 @@ namespace FunctionCore
             try
             {
                 RegistryKey localMachine = Registry.LocalMachine;
-                localMachine.CreateSubKey("SOFTWARE\\ALRITRA\\ALRITRA SafeErase\\" + Constants.MajorAssemblyVersion).SetValue("LogFile", Path.Combine(LogClass.LogDirectory, "DI_Engine.log"));
+                localMachine.CreateSubKey("SOFTWARE\\ALRITRA\\ALRITRA SafeErase\\" + Constants.MajorVersion).SetValue("LogFile", Path.Combine(LogClass.LogDirectory, "DI_Engine.log"));
             }
             catch
             {
@@ -743,14 +748,16 @@ namespace FunctionCore
                 {
                     context = new System.DirectoryServices.AccountManagement.PrincipalContext(System.DirectoryServices.AccountManagement.ContextType.Machine);
                 }
-                System.DirectoryServices.AccountManagement.UserPrincipal user = System.DirectoryServices.AccountManagement.UserPrincipal.FindByIdentity(context, username);
-
-                if (user != null)
+                using (context)
+                using (System.DirectoryServices.AccountManagement.UserPrincipal user = System.DirectoryServices.AccountManagement.UserPrincipal.FindByIdentity(context, username))
                 {
-                    return user.GetAuthorizationGroups().Any(principal => principal.Sid.IsWellKnown(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid) ||
-                                                    principal.Sid.IsWellKnown(System.Security.Principal.WellKnownSidType.AccountDomainAdminsSid) ||
-                                                    principal.Sid.IsWellKnown(System.Security.Principal.WellKnownSidType.AccountAdministratorSid) ||
-                                                    principal.Sid.IsWellKnown(System.Security.Principal.WellKnownSidType.AccountEnterpriseAdminsSid));
+                    if (user != null)
+                    {
+                        return user.GetAuthorizationGroups().Any(principal => principal.Sid.IsWellKnown(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid) ||
+                                                        principal.Sid.IsWellKnown(System.Security.Principal.WellKnownSidType.AccountDomainAdminsSid) ||
+                                                        principal.Sid.IsWellKnown(System.Security.Principal.WellKnownSidType.AccountAdministratorSid) ||
+                                                        principal.Sid.IsWellKnown(System.Security.Principal.WellKnownSidType.AccountEnterpriseAdminsSid));
+                    }
                 }
             }
             catch (Exception)

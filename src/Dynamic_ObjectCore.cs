@@ -301,7 +301,8 @@ namespace FunctionCore;
     }
 
     public override int GetHashCode() {
-        return base.GetHashCode();
+        // Built from what Equals compares, so equal objects share a hash code.
+        return ObjectType == XmlFileSystemObjectType.Disk || ObjectType == XmlFileSystemObjectType.Region ? DiskId : (ObjectPath ?? string.Empty).GetHashCode();
     }
     
     private void StoreObjectNameFromPath(string path) {

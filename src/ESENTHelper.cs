@@ -42,7 +42,7 @@ namespace FunctionCore
                     UseShellExecute = true
                 };
                 logFunc("myinfo is" + myinfo.Arguments.ToString());
-                Process process = Process.Start(myinfo);
+                using Process process = Process.Start(myinfo);
                 // The repair is allowed 20 seconds, that is 20000 ms. After a timeout the process
                 // is left running and the method returns 1.
                 if (!process.WaitForExit(

@@ -175,13 +175,19 @@ namespace FunctionCore
             // must open the string.
             if (keyName.Contains("HKEY_LOCAL_MACHINE"))
             {
-                // The opened key is only compared against null; any other hive prefix falls
-                // through to false.
-                return Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName.Remove(0, "HKEY_LOCAL_MACHINE".Length+1)) != null;
+                // The opened key is only compared against null, then closed; any other hive
+                // prefix falls through to false.
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName.Remove(0, "HKEY_LOCAL_MACHINE".Length+1)))
+                {
+                    return key != null;
+                }
             }
             else if (keyName.Contains("HKEY_CURRENT_USER"))
             {
-                return Microsoft.Win32.Registry.CurrentUser.OpenSubKey(keyName.Remove(0, "HKEY_CURRENT_USER".Length+1)) != null;
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(keyName.Remove(0, "HKEY_CURRENT_USER".Length+1)))
+                {
+                    return key != null;
+                }
             }
             return false;
         }
@@ -706,7 +712,7 @@ namespace FunctionCore
         {
             // The flag is a custom value under HKLM\SYSTEM; anything other than the exact string
             // "Yes", including a missing or non-string value, counts as false.
-            var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM");
+            using var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM");
             if (key == null)
             {
                 return false;
@@ -722,7 +728,7 @@ namespace FunctionCore
         {
             // The hive list is read because, in this environment, hive paths are expected to name
             // a RAM disk.
-            var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\hivelist");
+            using var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\hivelist");
             if (key == null)
             {
                 return false;

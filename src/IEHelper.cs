@@ -24,7 +24,7 @@ namespace FunctionCore
 
             try
             {
-                var ieKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer");
+                using var ieKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer");
                 if (ieKey != null)
                 {
                     // svcVersion is preferred over Version when both exist. A key with neither
@@ -38,7 +38,8 @@ namespace FunctionCore
                     return tmpVersion;
                 }
                 // Is the 32-bit version installed?
-                if (Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WoW6432Node\Microsoft\Internet Explorer") == null)
+                using var wow64Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WoW6432Node\Microsoft\Internet Explorer");
+                if (wow64Key == null)
                 {
                     return tmpVersion;
                 }
@@ -285,7 +286,7 @@ namespace FunctionCore
             try
             {
                 var retVal = false;
-                var task = TaskService.Instance.GetTask(@"\Microsoft\Windows\Wininet\CacheTask");
+                using var task = TaskService.Instance.GetTask(@"\Microsoft\Windows\Wininet\CacheTask");
                 // Only a disabled state counts as success; GetTask returning null throws and is
                 // reported as false.
                 task.Stop();
@@ -311,13 +312,12 @@ namespace FunctionCore
                 var task = TaskService.Instance.GetTask(@"\Microsoft\Windows\Wininet\CacheTask");
                 task.Enabled = true;
                 task.Run();
-                // The task object is disposed before IsActive is read, so that read may throw,
-                // which the catch reports as false.
-                task.Dispose();
+                // IsActive is read before the task object is disposed.
                 if (task.IsActive)
                 {
                     retVal = true;
                 }
+                task.Dispose();
 
                 return retVal;
             }
