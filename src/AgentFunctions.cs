@@ -31,12 +31,6 @@ namespace FunctionCore
 
         #endregion Public Fields
 
-        #region Private Fields
-
-        private static bool CancelPePrepare;
-
-        #endregion Private Fields
-
         #region Internal Methods
 
         internal static void RefreshDrives()
@@ -86,20 +80,20 @@ namespace FunctionCore
         /// </summary>
         internal static NativeMethods.REGION_PROPERTY GetRegionProperty(uint diskId, uint regionNumber)
         {
-            IntPtr regnProp = new IntPtr();
+            IntPtr regionProp = new IntPtr();
             try
             {
-                if (!NativeMethods.GetRegionPropertyIntern(diskId, regionNumber, out regnProp))
+                if (!NativeMethods.GetRegionPropertyIntern(diskId, regionNumber, out regionProp))
                 {
                     return new NativeMethods.REGION_PROPERTY();
                 }
-                return (NativeMethods.REGION_PROPERTY)Marshal.PtrToStructure(regnProp, typeof(NativeMethods.REGION_PROPERTY));
+                return (NativeMethods.REGION_PROPERTY)Marshal.PtrToStructure(regionProp, typeof(NativeMethods.REGION_PROPERTY));
             }
             finally
             {
-                if (regnProp != IntPtr.Zero)
+                if (regionProp != IntPtr.Zero)
                 {
-                    Marshal.DestroyStructure(regnProp, typeof(NativeMethods.REGION_PROPERTY));
+                    Marshal.DestroyStructure(regionProp, typeof(NativeMethods.REGION_PROPERTY));
                 }
             }
         }
@@ -110,8 +104,7 @@ namespace FunctionCore
         /// </summary>
         internal static string[] ListTrashFiles(string userSid, bool getRecycleBinFolderPerDrive)
         {
-            var logString = new List<string>();
-            logString.Clear();
+            var trashFiles = new List<string>();
             IntPtr outPointer = IntPtr.Zero;
             uint outNumber = 0;
             LogClass.WriteToLog("try List NativeMethods.ListTrashFiles");
@@ -131,7 +124,7 @@ namespace FunctionCore
             LogClass.WriteToLog("successfully copied from unmanaged pointer to managed pointer");
             for (int i = 0; i < outNumber; i++)
             {
-                logString.Add(Marshal.PtrToStringUni(ptrArray[i]));
+                trashFiles.Add(Marshal.PtrToStringUni(ptrArray[i]));
             }
             LogClass.WriteToLog("successfully added all trashfiles to list");
             LogClass.WriteToLog("try NativeMethods.FreeTrashFiles");
@@ -140,7 +133,7 @@ namespace FunctionCore
             NativeMethods.FreeTrashFiles(res, outNumber);
             LogClass.WriteToLog("successfully freed Trashfiles");
 
-            return logString.ToArray();
+            return trashFiles.ToArray();
         }
 
         /// <summary>
@@ -161,9 +154,9 @@ namespace FunctionCore
             {
                 return 1;
             }
-            NativeMethods.ANALYZE_CALLBACK eraseDisk = (NativeMethods.ANALYZE_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods.ANALYZE_CALLBACK));
+            NativeMethods.ANALYZE_CALLBACK analyzeRecord = (NativeMethods.ANALYZE_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods.ANALYZE_CALLBACK));
 
-            if (ServiceInterface._uneraseCallback.Invoke(eraseDisk.szFilename, eraseDisk.iProgress, eraseDisk.ullFoundCount) == 0)
+            if (ServiceInterface._uneraseCallback.Invoke(analyzeRecord.szFilename, analyzeRecord.iProgress, analyzeRecord.ullFoundCount) == 0)
             {
                 return 0;
             }
@@ -191,27 +184,27 @@ namespace FunctionCore
             {
                 return 1;
             }
-            NativeMethods.LISTEARSE_CALLBACK eraseDisk = (NativeMethods.LISTEARSE_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods.LISTEARSE_CALLBACK));
+            NativeMethods.LISTEARSE_CALLBACK listRecord = (NativeMethods.LISTEARSE_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods.LISTEARSE_CALLBACK));
 
             ServiceInterface.ListEventArgs ea = new ServiceInterface.ListEventArgs()
             {
-                itemDoneSize = eraseDisk.llItemDoneSize,
-                processStep = eraseDisk.eProcessStep,
-                win32Error = eraseDisk.dwWin32Error,
-                passCurrent = eraseDisk.iPassCurr,
-                itemCurrent = eraseDisk.iItemCurr,
-                progress = eraseDisk.iProgress,
-                isItemFound = eraseDisk.bIsItemFound,
-                isItemDone = eraseDisk.bIsItemDone,
-                isErrorOccured = eraseDisk.bIsErrorOccurred,
-                checkForCancelOnly = eraseDisk.bCheckForCancelOnly,
-                isItemErase = eraseDisk.bIsItemErase,
-                isStepChange = eraseDisk.bIsStepChange,
-                itemName = eraseDisk.szItemName,
-                itemTotal = eraseDisk.iItemTotal,
-                passTotal = eraseDisk.iPassTotal,
-                timeRemain = eraseDisk.iTimeRemain,
-                totalBytesA = eraseDisk.llTotalBytesA,
+                itemDoneSize = listRecord.llItemDoneSize,
+                processStep = listRecord.eProcessStep,
+                win32Error = listRecord.dwWin32Error,
+                passCurrent = listRecord.iPassCurr,
+                itemCurrent = listRecord.iItemCurr,
+                progress = listRecord.iProgress,
+                isItemFound = listRecord.bIsItemFound,
+                isItemDone = listRecord.bIsItemDone,
+                isErrorOccured = listRecord.bIsErrorOccurred,
+                checkForCancelOnly = listRecord.bCheckForCancelOnly,
+                isItemErase = listRecord.bIsItemErase,
+                isStepChange = listRecord.bIsStepChange,
+                itemName = listRecord.szItemName,
+                itemTotal = listRecord.iItemTotal,
+                passTotal = listRecord.iPassTotal,
+                timeRemain = listRecord.iTimeRemain,
+                totalBytesA = listRecord.llTotalBytesA,
             };
 
             if (ServiceInterface._listCallback.Invoke(ea) == 0)
@@ -289,34 +282,34 @@ namespace FunctionCore
                 return 1;
             }
 
-            NativeMethods.FREESPACEWIPING_CALLBACK eraseDisk = (NativeMethods.FREESPACEWIPING_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods.FREESPACEWIPING_CALLBACK));
+            NativeMethods.FREESPACEWIPING_CALLBACK freespaceRecord = (NativeMethods.FREESPACEWIPING_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods.FREESPACEWIPING_CALLBACK));
 
             ServiceInterface.FreespaceWipingEventArgs ea = new ServiceInterface.FreespaceWipingEventArgs()
             {
-                win32Error = eraseDisk.dwWin32Error,
-                progress = eraseDisk.iProgress,
-                passCurrent = eraseDisk.iPassCurr,
-                diskId = eraseDisk.iDiskId,
-                eProcessStep = eraseDisk.eProcessStep,
-                isStepChange = eraseDisk.bIsStepChange,
-                timeRemain = eraseDisk.iTimeRemain,
-                checkForCancelOnly = eraseDisk.bCheckForCancelOnly,
-                passTotal = eraseDisk.iPassTotal,
-                FSRecordTotal = eraseDisk.llFSRecordTotal,
-                clusterTipFileCurr = eraseDisk.llClusterTipFileCurr,
-                clusterTipFileName = eraseDisk.szClusterTipFileName,
-                clusterTipFileTotal = eraseDisk.llClusterTipFileTotal,
-                freeClusterTotalBytesE = eraseDisk.llFreeClsuterTotalBytesE,
-                freeFSRecordCurr = eraseDisk.llFreeFSRecordCurr,
-                freeFSRecordTotal = eraseDisk.llFreeFSRecordTotal,
-                freeFSTotalBytesE = eraseDisk.llFreeFSTotalBytesE,
-                freeSpaceClusterCurr = eraseDisk.llFreeSpaceClusterCurr,
-                freeSpaceClusterTotal = eraseDisk.llFreeSpaceClusterTotal,
-                isErrorOccurred = eraseDisk.bIsErrorOccurred,
-                regionId = eraseDisk.iRegionId,
-                seError = eraseDisk.dwSeError,
-                totalBytesA = eraseDisk.llTotalBytesA,
-                totalBytesE = eraseDisk.llTotalBytesE,
+                win32Error = freespaceRecord.dwWin32Error,
+                progress = freespaceRecord.iProgress,
+                passCurrent = freespaceRecord.iPassCurr,
+                diskId = freespaceRecord.iDiskId,
+                eProcessStep = freespaceRecord.eProcessStep,
+                isStepChange = freespaceRecord.bIsStepChange,
+                timeRemain = freespaceRecord.iTimeRemain,
+                checkForCancelOnly = freespaceRecord.bCheckForCancelOnly,
+                passTotal = freespaceRecord.iPassTotal,
+                FSRecordTotal = freespaceRecord.llFSRecordTotal,
+                clusterTipFileCurr = freespaceRecord.llClusterTipFileCurr,
+                clusterTipFileName = freespaceRecord.szClusterTipFileName,
+                clusterTipFileTotal = freespaceRecord.llClusterTipFileTotal,
+                freeClusterTotalBytesE = freespaceRecord.llFreeClsuterTotalBytesE,
+                freeFSRecordCurr = freespaceRecord.llFreeFSRecordCurr,
+                freeFSRecordTotal = freespaceRecord.llFreeFSRecordTotal,
+                freeFSTotalBytesE = freespaceRecord.llFreeFSTotalBytesE,
+                freeSpaceClusterCurr = freespaceRecord.llFreeSpaceClusterCurr,
+                freeSpaceClusterTotal = freespaceRecord.llFreeSpaceClusterTotal,
+                isErrorOccurred = freespaceRecord.bIsErrorOccurred,
+                regionId = freespaceRecord.iRegionId,
+                seError = freespaceRecord.dwSeError,
+                totalBytesA = freespaceRecord.llTotalBytesA,
+                totalBytesE = freespaceRecord.llTotalBytesE,
             };
 
             if (ServiceInterface._freespaceWipingCallback(ea) == 0)
@@ -363,9 +356,9 @@ namespace FunctionCore
             {
                 return 1;
             }
-            NativeMethods._LISTMOVE_CALLBACK eraseDisk = (NativeMethods._LISTMOVE_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods._LISTMOVE_CALLBACK));
+            NativeMethods._LISTMOVE_CALLBACK moveRecord = (NativeMethods._LISTMOVE_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods._LISTMOVE_CALLBACK));
 
-            if (ServiceInterface._listMoveCallback(eraseDisk) == 0)
+            if (ServiceInterface._listMoveCallback(moveRecord) == 0)
             {
                 return 0;
             }
@@ -420,20 +413,20 @@ namespace FunctionCore
             try
             {
                 // 1024 * 1024 * 1024 = 1,073,741,824 bytes held in managed memory at once.
-                byte[] b = new byte[1024 * 1024 * 1024];
-                System.Diagnostics.Stopwatch st = new System.Diagnostics.Stopwatch();
-                st.Start();
-                new Random(DateTime.Now.GetHashCode()).NextBytes(b);
+                byte[] buffer = new byte[1024 * 1024 * 1024];
+                System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
+                stopwatch.Start();
+                new Random(DateTime.Now.GetHashCode()).NextBytes(buffer);
                 // WriteThrough makes the timing include the physical write instead of only the
                 // cache copy.
                 using var fs = File.Create(tempfile, 1024 * 1024 * 1024, FileOptions.WriteThrough);
-                fs.Write(b, 0, 1024 * 1024 * 1024);
+                fs.Write(buffer, 0, 1024 * 1024 * 1024);
                 fs.Close();
-                st.Stop();
+                stopwatch.Stop();
                 // The stopwatch has already stopped, so the measured time covers random fill,
                 // create, write and close, but not this delete.
                 File.Delete(tempfile);
-                return st.ElapsedMilliseconds;
+                return stopwatch.ElapsedMilliseconds;
             }
             catch
             {
@@ -584,9 +577,7 @@ namespace FunctionCore
         {
             try
             {
-                RegistryKey localMachine = Registry.LocalMachine;
-                RegistryKey regSoftware;
-                regSoftware = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ALRITRA\\ALRITRA SafeErase\\" + Constants.MajorVersion, true);
+                RegistryKey regSoftware = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ALRITRA\\ALRITRA SafeErase\\" + Constants.MajorVersion, true);
 
                 // DeleteValue without a throwOnMissing argument throws when the value is absent,
                 // so each delete is guarded by a lookup.
@@ -610,9 +601,7 @@ namespace FunctionCore
         {
             try
             {
-                RegistryKey localMachine = Registry.LocalMachine;
-                RegistryKey regSoftware;
-                regSoftware = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ALRITRA\\ALRITRA SafeErase\\" + Constants.MajorVersion, true);
+                RegistryKey regSoftware = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ALRITRA\\ALRITRA SafeErase\\" + Constants.MajorVersion, true);
 
                 if (regSoftware.GetValue("__LogFile__") != null)
                 {
