@@ -91,13 +91,13 @@ namespace FunctionCore
         {
             get
             {
-                Collection<XmlFileSystemObject> foSystemObjects = new Collection<XmlFileSystemObject>();
-                foreach (XmlFileSystemObject outFso in PredefinedFileSystemObjects)
-                    foSystemObjects.Add(outFso);
-                foreach (XmlFileSystemObject inFSO in UserSelectedFileSystemObjects)
-                    foSystemObjects.Add(inFSO);
+                Collection<XmlFileSystemObject> targetObjects = new Collection<XmlFileSystemObject>();
+                foreach (XmlFileSystemObject predefinedObject in PredefinedFileSystemObjects)
+                    targetObjects.Add(predefinedObject);
+                foreach (XmlFileSystemObject userObject in UserSelectedFileSystemObjects)
+                    targetObjects.Add(userObject);
 
-                return foSystemObjects;
+                return targetObjects;
             }
         }
         public List<XmlFileSystemObject> PredefinedFileSystemObjects { get; set; }

@@ -448,13 +448,13 @@ namespace FunctionCore;
     public static string CreateListForSafeEraseEngine(List<XmlFileSystemObject> objects, XmlFileSystemObjectType[] typesToInclude, bool overwriteWithZerosIfLocked) {
         //convert array to list
 
-        Collection<XmlFileSystemObjectType> tips = new Collection<XmlFileSystemObjectType>(typesToInclude);
+        Collection<XmlFileSystemObjectType> types = new Collection<XmlFileSystemObjectType>(typesToInclude);
 
         List<XmlFileSystemObject> allDrives = ManagedMethods.GetDrivesAndRegions(false, false, false, false);
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
 
         foreach (XmlFileSystemObject currentObject in objects) {
-            if (tips.Contains(currentObject.ObjectType) == false) {
+            if (types.Contains(currentObject.ObjectType) == false) {
                 continue;
             }
             
@@ -532,8 +532,8 @@ namespace FunctionCore;
         
         if (ObjectType == XmlFileSystemObjectType.Disk) {
             if (obj.ObjectType == XmlFileSystemObjectType.Region) {
-                var disks = ManagedMethods.GetRegionsOfDisk(DiskId);
-                foreach (XmlFileSystemObject region in disks) {
+                var regions = ManagedMethods.GetRegionsOfDisk(DiskId);
+                foreach (XmlFileSystemObject region in regions) {
                     if (region.Equals(obj)) {
                         return true;
                     }
@@ -542,8 +542,8 @@ namespace FunctionCore;
         }
         if (ObjectType == XmlFileSystemObjectType.Disk) {
             if (obj.ObjectType == XmlFileSystemObjectType.File || obj.ObjectType == XmlFileSystemObjectType.Folder) {
-                var disks = ManagedMethods.GetRegionsOfDisk(DiskId);
-                foreach (XmlFileSystemObject region in disks) {
+                var regions = ManagedMethods.GetRegionsOfDisk(DiskId);
+                foreach (XmlFileSystemObject region in regions) {
                     if (region.ObjectMnemonicName.Length > 0) {
                         if (region.ObjectMnemonicName.Equals(System.IO.Path.GetPathRoot(obj.ObjectPath))) {
                             return true;
@@ -566,28 +566,28 @@ namespace FunctionCore;
     }
 
     public override bool Equals(object obj) {
-        if (obj is not XmlFileSystemObject fsObect) {
+        if (obj is not XmlFileSystemObject fsObject) {
             return false;
         }
 
-        if (fsObect.ObjectType == XmlFileSystemObjectType.Disk && this.ObjectType == XmlFileSystemObjectType.Disk) {
-            return this.SerialNumber.Equals(fsObect.SerialNumber) && this.DiskId == fsObect.DiskId;
+        if (fsObject.ObjectType == XmlFileSystemObjectType.Disk && this.ObjectType == XmlFileSystemObjectType.Disk) {
+            return this.SerialNumber.Equals(fsObject.SerialNumber) && this.DiskId == fsObject.DiskId;
         }
-        if (fsObect.ObjectType == XmlFileSystemObjectType.Region && this.ObjectType == XmlFileSystemObjectType.Region) {
-            bool test = true;
+        if (fsObject.ObjectType == XmlFileSystemObjectType.Region && this.ObjectType == XmlFileSystemObjectType.Region) {
+            bool serialNumbersMatch = true;
             if (SerialNumber != null) {
-                test = this.SerialNumber.Equals(fsObect.SerialNumber);
+                serialNumbersMatch = this.SerialNumber.Equals(fsObject.SerialNumber);
             }
-            return test && this.StartCluster == fsObect.StartCluster && this.DiskId == fsObect.DiskId;
+            return serialNumbersMatch && this.StartCluster == fsObject.StartCluster && this.DiskId == fsObject.DiskId;
         }
-        if (fsObect.ObjectType == XmlFileSystemObjectType.File && this.ObjectType == XmlFileSystemObjectType.File) {
-            return this.ObjectPath.Equals(fsObect.ObjectPath);
+        if (fsObject.ObjectType == XmlFileSystemObjectType.File && this.ObjectType == XmlFileSystemObjectType.File) {
+            return this.ObjectPath.Equals(fsObject.ObjectPath);
         }
-        if (fsObect.ObjectType == XmlFileSystemObjectType.Folder && this.ObjectType == XmlFileSystemObjectType.Folder) {
-            return this.ObjectPath.Equals(fsObect.ObjectPath);
+        if (fsObject.ObjectType == XmlFileSystemObjectType.Folder && this.ObjectType == XmlFileSystemObjectType.Folder) {
+            return this.ObjectPath.Equals(fsObject.ObjectPath);
         }
-        if (fsObect.ObjectType == XmlFileSystemObjectType.RegistryKey && this.ObjectType == XmlFileSystemObjectType.RegistryKey) {
-            return this.ObjectPath.Equals(fsObect.ObjectPath);
+        if (fsObject.ObjectType == XmlFileSystemObjectType.RegistryKey && this.ObjectType == XmlFileSystemObjectType.RegistryKey) {
+            return this.ObjectPath.Equals(fsObject.ObjectPath);
         }
         return false;
     }
