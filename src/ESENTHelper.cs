@@ -30,19 +30,17 @@ namespace FunctionCore
                 }
                 logFunc("Folderpath to DB is " + filePath);
 
-                JET_COLUMNDEF toDeleteColumnDef = new JET_COLUMNDEF();
-
                 // delete incorrect pages
                 // user "/o" instead of "/m" -> could be an issue
-                string startInfo = " /p \"" + filePath + "\" /o";
-                ProcessStartInfo myinfo = new ProcessStartInfo("esentutl.exe", startInfo)
+                string arguments = " /p \"" + filePath + "\" /o";
+                ProcessStartInfo startInfo = new ProcessStartInfo("esentutl.exe", arguments)
                 {
                     CreateNoWindow = true,
                     WindowStyle = ProcessWindowStyle.Hidden,
                     UseShellExecute = true
                 };
-                logFunc("myinfo is" + myinfo.Arguments.ToString());
-                using Process process = Process.Start(myinfo);
+                logFunc("myinfo is" + startInfo.Arguments);
+                using Process process = Process.Start(startInfo);
                 // The repair is allowed 20 seconds, that is 20000 ms. After a timeout the process
                 // is left running and the method returns 1.
                 if (!process.WaitForExit(

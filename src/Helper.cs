@@ -447,7 +447,7 @@ namespace FunctionCore
                 // missing; writing to the machine key normally needs elevation, and a failure is
                 // ignored.
                 var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\PageSetup", true) ??
-                      Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Internet Explorer\PageSetup", true) ?? null;
+                      Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Internet Explorer\PageSetup", true);
                 if (key != null)
                 {
                     // Empty header and footer values remove the page title, URL and page numbers
@@ -736,11 +736,11 @@ namespace FunctionCore
             bool amIpe = false;
             try
             {
-                foreach (var skl in key.GetValueNames())
+                foreach (var valueName in key.GetValueNames())
                 {
                     // A non-string value, or one that turns out null, throws; that is caught below
                     // and the result so far is kept.
-                    if (((string)key.GetValue(skl)).ToUpper().Contains("RAMDISK"))
+                    if (((string)key.GetValue(valueName)).ToUpper().Contains("RAMDISK"))
                     {
                         amIpe = true;
                         break;

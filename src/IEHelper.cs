@@ -108,14 +108,14 @@ namespace FunctionCore
         {
             // The product version of ntdll.dll is read instead of Environment.OSVersion, which can
             // report an older version to applications without a matching manifest.
-            FileVersionInfo win10check = FileVersionInfo.GetVersionInfo(System.IO.Path.Combine(Environment.SystemDirectory, "ntdll.dll"));
-            if (win10check.ProductMajorPart >= 10)
+            FileVersionInfo windowsVersion = FileVersionInfo.GetVersionInfo(System.IO.Path.Combine(Environment.SystemDirectory, "ntdll.dll"));
+            if (windowsVersion.ProductMajorPart >= 10)
             {
                 // The download-history flag is different before Windows 10; other major versions
                 // do nothing.
                 IEClearMyTracksByProcess(512);
             }
-            else if(win10check.ProductMajorPart == 6)
+            else if(windowsVersion.ProductMajorPart == 6)
             {
                 IEClearMyTracksByProcess(16384);
             }
@@ -198,7 +198,7 @@ namespace FunctionCore
         /// </summary>
         private static void IEClearMyTracksByProcess(int bitFlags, bool checkIfIEIsInstalled = true)
         {
-            FileVersionInfo win10check = FileVersionInfo.GetVersionInfo(System.IO.Path.Combine(Environment.SystemDirectory, "ntdll.dll"));
+            FileVersionInfo windowsVersion = FileVersionInfo.GetVersionInfo(System.IO.Path.Combine(Environment.SystemDirectory, "ntdll.dll"));
             try
             {
                 // check if we have IE at all
@@ -213,20 +213,20 @@ namespace FunctionCore
                 }
 
                 // RunDll32 cpl from IE is not "portable" between OS versions!!!
-                if (win10check.ProductMajorPart != 5)
+                if (windowsVersion.ProductMajorPart != 5)
                 {
                     // The major version comes from ntdll. Windows 10 is told by ntdll's minor
                     // version too, since Environment.OSVersion reports 6.2 there to applications
                     // without a matching manifest; the older versions by Environment.OSVersion.
-                    if ((win10check.ProductMajorPart == 6) && (Environment.OSVersion.Version.Minor == 0)) // Vista
+                    if ((windowsVersion.ProductMajorPart == 6) && (Environment.OSVersion.Version.Minor == 0)) // Vista
                     {
                         bitFlags |= 256; // 0x100
                     }
-                    else if ((win10check.ProductMajorPart == 6) && (Environment.OSVersion.Version.Minor != 0)) // Win7/2008R2
+                    else if ((windowsVersion.ProductMajorPart == 6) && (Environment.OSVersion.Version.Minor != 0)) // Win7/2008R2
                     {
                         bitFlags |= 65792; // 0x10100
                     }
-                    else if ((win10check.ProductMajorPart == 10) && (win10check.ProductMinorPart == 0)) // Win 10
+                    else if ((windowsVersion.ProductMajorPart == 10) && (windowsVersion.ProductMinorPart == 0)) // Win 10
                     {
                         bitFlags |= 276824064;
                     }

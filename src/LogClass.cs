@@ -92,7 +92,7 @@ namespace FunctionCore
             /// Runs once, on first use. The directory and date are fixed for the rest of the
             /// process, giving "&lt;product&gt;_GUI_yyyy-MM-dd.log".
             /// </summary>
-            private static TextWriterTraceListener InitTextWriter(string _product)
+            private static TextWriterTraceListener InitTextWriter(string product)
             {
                 var filePath = LogDirectory;
                 if (!Directory.Exists(filePath))
@@ -100,7 +100,7 @@ namespace FunctionCore
                     Directory.CreateDirectory(filePath);
                 }
 
-                string logFile = _product + string.Format("_GUI_{0}.log", DateTime.Today.ToString("yyyy-MM-dd"));
+                string logFile = product + string.Format("_GUI_{0}.log", DateTime.Today.ToString("yyyy-MM-dd"));
 
                 TextWriter = new TextWriterTraceListener(Path.Combine(filePath, logFile));
                 // Because the listener is registered globally, output from any Trace call in the
