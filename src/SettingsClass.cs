@@ -151,11 +151,11 @@ namespace FunctionCore
         {
             get
             {
-                         // The value the setter wrote to the registry comes first. Without one,
-                         // 10000 is returned only when Max10000Files is set, otherwise -1.
-                         if(int.TryParse(ReadFromRegistry(Properties.Resources.MaxNumberOfFoundUneraserFilesPerDriveSavedInReportRegKey, false), out int maxNumber))
-                             return maxNumber;
-                         return Properties.Settings.Default.Max10000Files ? 10000 : -1;
+                // The value the setter wrote to the registry comes first. Without one,
+                // 10000 is returned only when Max10000Files is set, otherwise -1.
+                if(int.TryParse(ReadFromRegistry(Properties.Resources.MaxNumberOfFoundUneraserFilesPerDriveSavedInReportRegKey, false), out int maxNumber))
+                    return maxNumber;
+                return Properties.Settings.Default.Max10000Files ? 10000 : -1;
             }
 
             set
@@ -180,11 +180,11 @@ namespace FunctionCore
                 if(_eraseMftRecords.HasValue)
                     return _eraseMftRecords.Value;
 
-                string valInRegistry = Properties.Settings.Default.EraseMFT.ToString();
-                if(string.IsNullOrEmpty(valInRegistry))
+                string valInSettings = Properties.Settings.Default.EraseMFT.ToString();
+                if(string.IsNullOrEmpty(valInSettings))
                     return true;
 
-                bool.TryParse(valInRegistry, out bool retVal);
+                bool.TryParse(valInSettings, out bool retVal);
                 _eraseMftRecords = retVal;
                 return retVal;
             }
@@ -208,8 +208,8 @@ namespace FunctionCore
                 if(_eraseClusterTips.HasValue)
                     return _eraseClusterTips.Value;
 
-                string valInRegistry = Properties.Settings.Default.EraseClusterTips.ToString();
-                if(string.IsNullOrEmpty(valInRegistry))
+                string valInSettings = Properties.Settings.Default.EraseClusterTips.ToString();
+                if(string.IsNullOrEmpty(valInSettings))
                 {
                     // Win7 is detected from the ntdll.dll product major version 6 combined with OS
                     // minor version 1. Any other combination counts as Win8 or later and defaults
@@ -221,7 +221,7 @@ namespace FunctionCore
 
                 }
 
-                bool.TryParse(valInRegistry, out bool retVal);
+                bool.TryParse(valInSettings, out bool retVal);
                 _eraseClusterTips = retVal;
                 return retVal;
             }
@@ -280,11 +280,11 @@ namespace FunctionCore
                 if(_eraseFreeSpace.HasValue)
                     return _eraseFreeSpace.Value;
 
-                string valInRegistry = Properties.Settings.Default.EraseFreeSpace.ToString();
-                if(string.IsNullOrEmpty(valInRegistry))
+                string valInSettings = Properties.Settings.Default.EraseFreeSpace.ToString();
+                if(string.IsNullOrEmpty(valInSettings))
                     return true;
 
-                bool.TryParse(valInRegistry, out bool retVal);
+                bool.TryParse(valInSettings, out bool retVal);
                 _eraseFreeSpace = retVal;
                 return retVal;
             }
@@ -558,8 +558,7 @@ namespace FunctionCore
                     // is converted even if no member has that value. An unknown name throws
                     // ArgumentException, which is logged. The cache then stays empty, so every
                     // later call parses the registry text again.
-                    object convertedObj = Enum.Parse(typeof(NativeMethods.ESafeEraseMethode), valInRegistry);
-                    _policyStdMethod = (NativeMethods.ESafeEraseMethode)convertedObj;
+                    _policyStdMethod = (NativeMethods.ESafeEraseMethode)Enum.Parse(typeof(NativeMethods.ESafeEraseMethode), valInRegistry);
                 }
                 catch(ArgumentException e)
                 {
