@@ -37,17 +37,17 @@ namespace FunctionCore
                 bool isProgramBetaX86 = false;
                 if (xmlProgram.ExecutableName.Contains("chrome"))
                 {
-                    var tmp = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\Google";
-                    isProgramBeta = (tmp + @"\Chrome Beta").ToLower().Contains(tmp.ToLower());
-                    var tmp86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\Google";
-                    isProgramBetaX86 = (tmp86 + @"\Chrome Beta").ToLower().Contains(tmp86.ToLower());
+                    var vendorFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\Google";
+                    isProgramBeta = (vendorFolder + @"\Chrome Beta").ToLower().Contains(vendorFolder.ToLower());
+                    var vendorFolderX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\Google";
+                    isProgramBetaX86 = (vendorFolderX86 + @"\Chrome Beta").ToLower().Contains(vendorFolderX86.ToLower());
                 }
                 else
                 {
-                    var tmp = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\Microsoft";
-                    isProgramBeta = (tmp + @"\Edge Beta").ToLower().Contains(tmp.ToLower());
-                    var tmp86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\Microsoft";
-                    isProgramBetaX86 = (tmp86 + @"\Edge Beta").ToLower().Contains(tmp86.ToLower());
+                    var vendorFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\Microsoft";
+                    isProgramBeta = (vendorFolder + @"\Edge Beta").ToLower().Contains(vendorFolder.ToLower());
+                    var vendorFolderX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\Microsoft";
+                    isProgramBetaX86 = (vendorFolderX86 + @"\Edge Beta").ToLower().Contains(vendorFolderX86.ToLower());
                 }
 
                 bool foundEdgeChromiumMSEDGE = false;
@@ -190,19 +190,19 @@ namespace FunctionCore
                     List<XmlSqLiteToModifyObject> predefinedSqLiteQueries = new List<XmlSqLiteToModifyObject>();
                     if (task.SqLiteToModify != null)
                     {
-                        foreach (XmlSqLiteToModifyObject obj  in task.SqLiteToModify)
+                        foreach (XmlSqLiteToModifyObject sqLiteObject in task.SqLiteToModify)
                         {
                             // The result is empty when the path needs %PROGRAMINSTALLPATH% and no
                             // install folder was found, so the script is silently dropped for that
                             // path. A wildcard path yields one entry per matching file, each with
                             // the same script.
-                            var paths = ReplaceKnownXMLTags(obj.Path, XmlFileSystemObjectType.File, myTask.ProgramInstallationFolder, myTask.AdditionalConfigFile);
+                            var paths = ReplaceKnownXMLTags(sqLiteObject.Path, XmlFileSystemObjectType.File, myTask.ProgramInstallationFolder, myTask.AdditionalConfigFile);
                             foreach (string path in paths)
                             {
                                 predefinedSqLiteQueries.Add(new XmlSqLiteToModifyObject
                                 {
                                     Path = path,
-                                    Script = obj.Script
+                                    Script = sqLiteObject.Script
 
                                 });
                             }
@@ -345,11 +345,11 @@ namespace FunctionCore
         }
 
         /// <remarks/>
-        private static bool FindByAsteriskOrQuestionMark(string a)
+        private static bool FindByAsteriskOrQuestionMark(string path)
         {
             // The same test as in the path helpers: '*' or '?' marks a path that still needs
             // wildcard expansion.
-            return a.Contains("*") || a.Contains("?");
+            return path.Contains("*") || path.Contains("?");
         }
 
         private static string GetPropertytByUiCulture(object ofObject)

@@ -259,9 +259,9 @@ namespace FunctionCore
             }
 
 
-            var deletePositionOfPath = path.LastIndexOf(Path.DirectorySeparatorChar);
-            var localPath = path.Substring(0, deletePositionOfPath);
-            var fileName = path.Substring(deletePositionOfPath + 1, path.Length - (deletePositionOfPath + 1));
+            var lastSeparatorIndex = path.LastIndexOf(Path.DirectorySeparatorChar);
+            var localPath = path.Substring(0, lastSeparatorIndex);
+            var fileName = path.Substring(lastSeparatorIndex + 1, path.Length - (lastSeparatorIndex + 1));
 
 
             if (!localPath.Contains("*") && !localPath.Contains("?"))
@@ -277,11 +277,11 @@ namespace FunctionCore
                 return toReturn;
             }
 
-            var filenameContainsRegex = fileName.Contains("*") || fileName.Contains("?");
+            var fileNameContainsWildcard = fileName.Contains("*") || fileName.Contains("?");
 
             foreach (var directory in GetDirectoies(localPath))
             {
-                if (filenameContainsRegex)
+                if (fileNameContainsWildcard)
                 {
                     try
                     {
