@@ -26,11 +26,11 @@ namespace FunctionCore
         #endregion
 
         #region string
-        private static string _language, _affiliateId, _logDirectory, _cbLockVolume, _reportsFolder;
+        private static string _language, _affiliateId, _logDirectory;
         #endregion
 
         #region NativeMethods.ESafeEraseMethode
-        private static NativeMethods.ESafeEraseMethode? _policyStdMethod, _stdMethod;
+        private static NativeMethods.ESafeEraseMethode? _policyStdMethod;
         #endregion
 
         #region get/set
